@@ -104,9 +104,11 @@ namespace ZalneNexBalance
     // What the registrations share.
     internal static class Prefabs
     {
-        internal static GameObject Vanilla(ZNetScene scene, string name)
+        // The piece table of the vanilla tool that the new prefabs build on.
+        internal static PieceTable BuildPieces(ZNetScene scene, string tool)
         {
-            return scene.GetPrefab(name) ?? throw new InvalidOperationException("the game has no " + name + " prefab");
+            GameObject prefab = scene.GetPrefab(tool) ?? throw new InvalidOperationException("the game has no " + tool + " prefab");
+            return prefab.GetComponent<ItemDrop>().m_itemData.m_buildPieces;
         }
 
         internal static GameObject AddOnce(List<GameObject> list, GameObject prefab)
@@ -121,7 +123,7 @@ namespace ZalneNexBalance
         internal static void RegisterItem(ZNetScene scene, string name, string description, string baseName)
         {
             if (scene.GetPrefab(name) != null) { return; }
-            PieceTable pieces = baseName == null ? null : Vanilla(scene, baseName).GetComponent<ItemDrop>().m_itemData.m_buildPieces;
+            PieceTable pieces = baseName == null ? null : BuildPieces(scene, baseName);
             scene.m_prefabs.Add(Assets.NewItem(name, description, pieces));
         }
 
@@ -134,7 +136,7 @@ namespace ZalneNexBalance
         // Pieces go into the scene and into the piece table of the vanilla tool that builds them.
         internal static void RegisterPieces(ZNetScene scene, string tool, params GameObject[] pieces)
         {
-            List<GameObject> table = Vanilla(scene, tool).GetComponent<ItemDrop>().m_itemData.m_buildPieces.m_pieces;
+            List<GameObject> table = BuildPieces(scene, tool).m_pieces;
             foreach (GameObject piece in pieces) { AddOnce(table, AddOnce(scene.m_prefabs, piece)); }
         }
     }
