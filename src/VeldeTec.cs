@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Reflection.Emit;
 using BepInEx;
 using BepInEx.Logging;
 using ZalneNexBalance;
