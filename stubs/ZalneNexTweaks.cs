@@ -89,7 +89,7 @@ namespace ZalneNexBalance
 
         private static bool Labels(string guid, GameObject prefab)
         {
-            return !WmatLoaded && prefab != null && owners.TryGetValue(prefab, out string owner) && owner == guid;
+            return prefab != null && owners.TryGetValue(prefab, out string owner) && owner == guid && !WmatLoaded;
         }
 
         private static string Label(string guid) { return "\nMod: " + Chainloader.PluginInfos[guid].Metadata.Name; }
